@@ -1,0 +1,28 @@
+using System.Linq;
+using MasterModbus.Application.BoundaryDataObjects;
+using MasterModbus.Data;
+using MasterModbus.Domain;
+
+namespace MasterModbus.Application
+{
+	internal sealed class AddDeviceInterfaceToRepositoryService
+	{
+		private readonly IOutputAdapter _logicContextAdapter;
+
+		internal AddDeviceInterfaceToRepositoryService(IOutputAdapter logicContextAdapter)
+		{
+			_logicContextAdapter = logicContextAdapter;
+		}
+
+		public void AddTo(InterfaceRepository interfaceRepository)
+		{
+			var interfaceDescriptions = _logicContextAdapter
+				.GetInterfaceDescriptions()
+				.Select(item => new InterfaceModel(item.Name, item.MaxDeviceCount, item.InterfaceType, item.DisplayName));
+			foreach (var interfaceModel in interfaceDescriptions)
+			{
+				interfaceRepository.Store(interfaceModel);
+			}
+		}
+	}
+}

@@ -1,0 +1,6 @@
+namespace MasterModbus.Application.BoundaryDataObjects
+{
+    public abstract class BaseCriteriaData
+    {
+    }
+}

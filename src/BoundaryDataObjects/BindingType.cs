@@ -1,0 +1,9 @@
+namespace MasterModbus.Application.BoundaryDataObjects
+{
+    public enum BindingType
+    {
+        VariableAsCommand,
+        Status, 
+        Poll
+    }
+}

@@ -1,0 +1,12 @@
+namespace MasterModbus.Application.BoundaryDataObjects
+{
+    public class BindingTypeCriteriaData : BaseCriteriaData
+    {
+        public BindingTypeCriteriaData(BindingType bindingType)
+        {
+            BindingType = bindingType;
+        }
+
+        public BindingType BindingType { get; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace MasterModbus.Application.Variables
+{
+    public interface IValidateValueProcessor
+    {
+        ChangeValueCommandResult Handle(ChangeValueCommandWithVariableModel command);
+    }
+}

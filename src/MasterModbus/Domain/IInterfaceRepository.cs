@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace MasterModbus.Domain
+{
+    internal interface IInterfaceRepository
+    {
+        IEnumerable<InterfaceModel> GetAll();
+    }
+}

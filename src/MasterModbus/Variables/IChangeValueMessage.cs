@@ -1,0 +1,7 @@
+namespace MasterModbus.Application.Variables
+{
+    public interface IChangeValueMessage
+    {
+        string Text { get; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace MasterModbus.Application.Variables
+{
+    public interface ITruncateNameToMaxLengthService
+    {
+        string Truncate(string name);
+    }
+}
