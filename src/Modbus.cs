@@ -1,6 +1,5 @@
 using System.Buffers.Binary;
 using System.Runtime.Serialization;
-using Jalmenex.DeviceTemplates.Modbus;
 using Jalmenex.General;
 
 namespace MasterModbus.Domain;
@@ -459,4 +458,30 @@ public class SlaveDeviceModelNotFoundException : Exception {
   }
   protected SlaveDeviceModelNotFoundException(SerializationInfo info, StreamingContext context) : base(info, context) {
   }
+}
+
+public enum VariableType {
+  Unknown,
+  Boolean,
+  Long,
+  Float
+}
+
+public enum InterfaceType {
+  RS485,
+  Ethernet
+}
+
+public enum ModbusProtocol {
+  Rtu,
+  Ascii,
+  TcpIp
+}
+
+// The Modbus read functions 01 to 04
+public enum ModbusFunction {
+  OxO1,
+  OxO2,
+  OxO3,
+  OxO4
 }

@@ -93,7 +93,7 @@ using Variables;
         public string GetVariableNameAsCommand(Guid variableAsCommandUId)
         {
             var variableByUniqueId = this._outputAdapter.GetVariableByUniqueId(variableAsCommandUId);
-            VariableModelData? vM = variableByUniqueId ??
+            BindingVariableData? vM = variableByUniqueId ??
                                     throw new InvalidOperationException();
             return vM.VariableName;
         }

@@ -99,7 +99,7 @@ namespace MasterModbus.Application
 
             var deviceModel = new SlaveDeviceModel(data.UniqueId, data.Name, data.InterfaceName,
                 data.InterfaceType, new DeviceAddress(data.Address),
-                configurator: null, metaData)
+                variableModels: null, metaData)
             {
                 Comment = data.Comment,
                 AttemptCount = data.AttemptCount,
