@@ -10,7 +10,7 @@ namespace MasterModbus.Application
 		public string Get(IEnumerable<string> names, string baseName)
 		{
 			var namesWithoutWhitespaces = names.Select(n => n.Replace(" ", string.Empty)).ToList();
-			if (!namesWithoutWhitespaces.Any(n => string.Equals(n, baseName, StringComparison.CurrentCulture)))
+			if (!namesWithoutWhitespaces.Any(n => string.Equals(n, baseName.Replace(" ", string.Empty), StringComparison.CurrentCulture)))
 			{
 				return baseName;
 			}
@@ -28,7 +28,7 @@ namespace MasterModbus.Application
 
 			var baseNameWithIndex = $"{baseName}-{startIndex}";
 			var namesWithoutWhitespaces = names.Select(n => n.Replace(" ", string.Empty)).ToList();
-			if (!namesWithoutWhitespaces.Any(n => string.Equals(n, baseNameWithIndex, StringComparison.CurrentCulture)))
+			if (!namesWithoutWhitespaces.Any(n => string.Equals(n, baseNameWithIndex.Replace(" ", string.Empty), StringComparison.CurrentCulture)))
 			{
 				return baseNameWithIndex;
 			}
@@ -39,6 +39,7 @@ namespace MasterModbus.Application
 
 		private static int FindFreeIndexInNames(IEnumerable<string> namesWithoutWhitespaces, string baseName, int startIndex = 1)
 		{
+			baseName = baseName.Replace(" ", string.Empty);
 			var numbers = namesWithoutWhitespaces
 				.Where(n => Regex.IsMatch(n, $@"{Regex.Escape(baseName)}-\d+", RegexOptions.Compiled))
 				.Select(n => int.TryParse(n.Replace($"{baseName}-", string.Empty), out var result) ? result : -1)

@@ -504,7 +504,7 @@ namespace MasterModbus.Application
                 return;
             }
 
-            using (DomainEvents.RegisterHandler<RegisterChangedEvent>(_ =>
+            using (DomainEvents.RegisterHandler<VariableTypeChangedEvent>(_ =>
             {
                 var slaveDevice = _slaveDeviceRepository.LoadByUniqueId(deviceGuid);
                 slaveDevice.IsModified = true;
