@@ -20,7 +20,11 @@ namespace MasterModbus.Application
 			SlaveDevices = new SlaveDevicesComponent(slaveDeviceRepository, outputAdapter, variableModelRepository, Interfaces);
 			Variables = new VariableComponent(slaveDeviceRepository, variableModelRepository, outputAdapter);
 			RemoteUpdates = new UpdateVariableByRemoteService(variableModelRepository, slaveDeviceRepository);
-			VariableRenaming = new RenameDeviceVariablesService(slaveDeviceRepository, variableModelRepository, outputAdapter);
+			RenameDeviceVariables = new RenameDeviceVariablesService(slaveDeviceRepository, variableModelRepository, outputAdapter);
+			ExportDeviceTemplate = new ExportDeviceTemplateService(new SaveDeviceTemplateService(), openFileDialogPresenter,
+				slaveDeviceRepository, variableModelRepository);
+			ImportDeviceFromTemplate = new ImportDeviceFromTemplateService(new LoadDeviceTemplateDataService(), deviceTemplateHost,
+				slaveDeviceRepository, outputAdapter, variableModelRepository, Interfaces, openFileDialogPresenter);
 		}
 
 		// The validation processors that a caller hands to the variable component take the repositories.
@@ -36,6 +40,10 @@ namespace MasterModbus.Application
 
 		public IUpdateVariableByRemoteService RemoteUpdates { get; }
 
-		public RenameDeviceVariablesService VariableRenaming { get; }
+		public RenameDeviceVariablesService RenameDeviceVariables { get; }
+
+		public ExportDeviceTemplateService ExportDeviceTemplate { get; }
+
+		public ImportDeviceFromTemplateService ImportDeviceFromTemplate { get; }
 	}
 }

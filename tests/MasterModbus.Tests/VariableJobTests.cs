@@ -186,9 +186,9 @@ public class VariableJobTests
     {
         _module.RemoteUpdates.UpdateVariableName("Level", _variable, _device);
 
-        _module.VariableRenaming.RenameVariables(_device, "Tank_", "_1");
+        _module.RenameDeviceVariables.RenameVariables(_device, "Tank_", "_1");
         Assert.Equal("Tank_Level_1", Model.Name);
-        _module.VariableRenaming.RenameVariables(_device, "Silo_", "");
+        _module.RenameDeviceVariables.RenameVariables(_device, "Silo_", "");
 
         Assert.Equal("Silo_Level", Model.Name);
         Assert.Equal(("Silo_", ""), (_module.SlaveDevices.GetSlaveDeviceDataByGuid(_device).VariableNamesPrefix, _host.LastDevice!.VariableNamesPostfix));
