@@ -88,6 +88,7 @@ public class VariableJobTests
     [InlineData("Temperature", VariableType.Boolean, "4096", 1, "0", "Register-address ranges from 0 to 4095")]
     [InlineData("Temperature", VariableType.Boolean, "0", 1, "16", "Bit ranges from 0 to 15")]
     [InlineData("Temperature", VariableType.Boolean, "0", 2, "0", "Register-address ranges from 0 to 4095")]
+    [InlineData("Temperature", VariableType.Float, "0", 1, "0", "Register-address ranges from 0 to 4095")]
     [InlineData(" ", VariableType.Boolean, "0", 1, "0", "Variable name is invalid. Only letters or digits can be entered. Name must starts from first letter.")]
     public void An_edit_that_breaks_a_rule_is_refused_with_the_resource_message(string name, VariableType type, string register, int count, string bit, string message)
     {

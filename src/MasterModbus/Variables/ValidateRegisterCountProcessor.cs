@@ -39,7 +39,7 @@ namespace MasterModbus.Application.Variables
 
                 default:
                     throw new InvalidOperationException(string.Format(
-                        Resources.RegisterRange, 0, GetMaxRegister(command.RegisterCount, command.Type)));
+                        Resources.RegisterRange, 0, GetMaxRegister(command.Variable.Register.Count, command.Variable.Type)));
             }
 
             if(result != null)

@@ -45,7 +45,8 @@ namespace MasterModbus.Application.Variables
                     return 65534;
             }
 
-            throw new NotSupportedException();
+            // A count that the type doesn't allow sets no highest register: ValidateRegisterCountProcessor refuses it.
+            return uint.MaxValue;
         }
     }
 }
