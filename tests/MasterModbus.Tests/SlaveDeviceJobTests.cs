@@ -147,6 +147,9 @@ public class SlaveDeviceJobTests
         _module.SlaveDevices.SetAddress("1", InterfaceType.Ethernet, "Ethernet1", "0.0.0.0", "1502", thirdNetwork);
         Assert.Throws<DeviceWithThisAddressExistAlreadyException>(() =>
             _module.SlaveDevices.SetPort("502", "Ethernet1", InterfaceType.Ethernet, "1", "0.0.0.0", thirdNetwork));
+
+        _module.SlaveDevices.SetIpAddress("127.0.0.2", "Ethernet1", InterfaceType.Ethernet, "1", "1502", thirdNetwork);
+        Assert.Equal("127.0.0.2", _module.SlaveDevices.GetSlaveDeviceDataByGuid(thirdNetwork).IpAddress.ToString());
     }
 
     [Fact]

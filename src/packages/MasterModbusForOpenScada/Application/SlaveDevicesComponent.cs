@@ -317,7 +317,8 @@ namespace MasterModbus.Application
             var deviceWithSameIdentity = _slaveDeviceRepository.LoadByInterfaceName(interfaceName)
                 .SingleOrDefault(d => d.UniqueId != deviceUniqueId
                                        && d.IpAddress.ToString() == ipAddress
-                                       && d.Address.Value == slaveDevice.Address.Value);
+                                       && d.Address.Value == slaveDevice.Address.Value
+                                       && port.Equals(d.Port.ToString()));
 
             if (deviceWithSameIdentity != null)
             {
