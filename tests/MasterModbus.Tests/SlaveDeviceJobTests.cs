@@ -164,6 +164,7 @@ public class SlaveDeviceJobTests
         Assert.Equal("Device address ranges from 1 to 247", address.Message);
         Assert.Equal("IP address ranges from 0.0.0.0 to 255.255.255.255", ipAddress.Message);
         Assert.Equal("Port ranges from 1 to 65535", port.Message);
+        Assert.Equal(port.Message, Assert.Throws<DevicePortException>(() => _module.SlaveDevices.SetPort("-1", "Ethernet1", InterfaceType.Ethernet, "1", "0.0.0.0", id)).Message);
     }
 
     [Fact]

@@ -209,7 +209,7 @@ namespace MasterModbus.Application
                 {
                     slaveDevice.Port = Convert.ToUInt32(port);
                 }
-                catch (Exception exception) when (exception is ArgumentException or FormatException)
+                catch (Exception exception) when (exception is ArgumentException or FormatException or OverflowException)
                 {
                     throw new DevicePortException(Properties.Resources.PortRange);
                 }
@@ -221,7 +221,7 @@ namespace MasterModbus.Application
                 {
                     slaveDevice.Address = new DeviceAddress(Convert.ToInt32(address));
                 }
-                catch (Exception exception) when (exception is ArgumentException or FormatException)
+                catch (Exception exception) when (exception is ArgumentException or FormatException or OverflowException)
                 {
                     throw new DeviceAddressException(Properties.Resources.DeviceAddressRange);
                 }
