@@ -179,7 +179,7 @@ public sealed class VariableModel
     Name = name;
     UniqueId = uniqueId;
     _period = period ?? new Period();
-    _register = register ?? new VariableRegister(0, 0, registerCount: 1, variableType: variableType);
+    _register = register ?? new VariableRegister(0, 0, registerCount: variableType == VariableType.Float ? 2 : 1, variableType: variableType);
     Type = variableType;
     VariableAsCommand = variableAsCommand;
     _comment = comment;
