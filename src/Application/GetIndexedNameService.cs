@@ -33,7 +33,7 @@ namespace MasterModbus.Application
 				return baseNameWithIndex;
 			}
 
-			var freeNameIndex = FindFreeIndexInNames(namesWithoutWhitespaces, baseName);
+			var freeNameIndex = FindFreeIndexInNames(namesWithoutWhitespaces, baseName, startIndex);
 			return $"{baseName}-{freeNameIndex}";
 		}
 
