@@ -15,7 +15,7 @@ namespace MasterModbus.Application
 	public sealed class ImportDeviceFromTemplateService
 	{
 		private readonly ILoadDeviceTemplateDataService _loadDeviceTemplateService;
-		private readonly IDeviceTemplateHost _outputAdapter;
+		private readonly IDeviceTemplateHost _deviceTemplateHost;
 		private readonly ISlaveDeviceRepository _slaveDeviceRepository;
 		private readonly IOutputAdapter _hostAdapter;
 		private readonly IVariableModelRepository _variableModelRepository;
@@ -23,12 +23,12 @@ namespace MasterModbus.Application
 		private readonly IOpenFileDialogPresenter _openFileDialogPresenter;
 		private readonly GetFirstAvailableDeviceAddressService _availableDeviceAddressService;
 
-		public ImportDeviceFromTemplateService(ILoadDeviceTemplateDataService loadDeviceTemplateService, IDeviceTemplateHost outputAdapter,
+		public ImportDeviceFromTemplateService(ILoadDeviceTemplateDataService loadDeviceTemplateService, IDeviceTemplateHost deviceTemplateHost,
 			ISlaveDeviceRepository slaveDeviceRepository,  IOutputAdapter hostAdapter, IVariableModelRepository variableModelRepository,
 			IGetInterfaceService getInterfaceService, IOpenFileDialogPresenter openFileDialogPresenter)
 		{
 			_loadDeviceTemplateService = loadDeviceTemplateService;
-			_outputAdapter = outputAdapter;
+			_deviceTemplateHost = deviceTemplateHost;
 			_slaveDeviceRepository = slaveDeviceRepository;
 			_availableDeviceAddressService = new GetFirstAvailableDeviceAddressService(DeviceAddress.Minimum, DeviceAddress.Maximum, _slaveDeviceRepository);
 			_hostAdapter = hostAdapter;
@@ -43,9 +43,9 @@ namespace MasterModbus.Application
 			{
 				throw new InvalidOperationException(Resources.AllInterfacesAreBusy);
 			}
-			var selectedPaths = _openFileDialogPresenter.ShowOpenFileDialog(_outputAdapter.GetInitialNetDeviceLocalDirectory(),
+			var selectedPaths = _openFileDialogPresenter.ShowOpenFileDialog(_deviceTemplateHost.GetInitialNetDeviceLocalDirectory(),
 				$@"{TemplateResources.DeviceTemplates} (*.dvtpe;.dvtp)|*.dvtpe;*.dvtp|{TemplateResources.AllFiles} (*.*)|*.*", TemplateResources.DeviceTemplatesLoad);
-			var unzippedPaths = await _outputAdapter.RunDeviceTemplateConverter(selectedPaths);
+			var unzippedPaths = await _deviceTemplateHost.RunDeviceTemplateConverter(selectedPaths);
 			var deviceTemplatesData = await _loadDeviceTemplateService.LoadFromFiles(unzippedPaths);
 			foreach (var deviceTemplate in deviceTemplatesData)
 			{

@@ -56,13 +56,13 @@ namespace MasterModbus.Application
             deviceModel.MarkAsNew();
             _slaveDeviceRepository.Store(deviceModel);
 
-            var deviceAddress = SlaveDeviceData.FromModel(deviceModel);
+            var deviceData = SlaveDeviceData.FromModel(deviceModel);
 
-            _hostAdapter.AddNewSlaveDevice(deviceAddress);
+            _hostAdapter.AddNewSlaveDevice(deviceData);
 
-            DomainEvents.Raise(new SlaveDeviceAddedEvent(deviceAddress.UniqueId, deviceName, interfaceDisplayName, deviceAddress.Address));
+            DomainEvents.Raise(new SlaveDeviceAddedEvent(deviceData.UniqueId, deviceName, interfaceDisplayName, deviceData.Address));
 
-            return deviceAddress;
+            return deviceData;
         }
 
         public void SetDeviceName(string name, Guid deviceUniqueId)
@@ -145,7 +145,7 @@ namespace MasterModbus.Application
         }
 
         [Flags]
-        private enum ChangedProperties { None = 0, InterfaceName = 1, Address = 2, IpAdress = 4, Port = 8, InterfaceType = 16 }
+        private enum ChangedProperties { None = 0, InterfaceName = 1, Address = 2, IpAddress = 4, Port = 8, InterfaceType = 16 }
 
         private static ChangedProperties GetChangedProperties(SlaveDeviceModel slaveDevice, string address, InterfaceType interfaceType, string interfaceName, string ipAddress, string port)
         {
@@ -162,7 +162,7 @@ namespace MasterModbus.Application
 
             if (!string.Equals(ipAddress, slaveDevice.IpAddress.ToString(), StringComparison.CurrentCulture))
             {
-                changedProperties |= ChangedProperties.IpAdress;
+                changedProperties |= ChangedProperties.IpAddress;
             }
 
             if (!string.Equals(port, slaveDevice.Port.ToString(), StringComparison.CurrentCulture))
@@ -191,7 +191,7 @@ namespace MasterModbus.Application
                 slaveDevice.InterfaceType = interfaceType;
             }
 
-            if ((changedProperties & ChangedProperties.IpAdress) != 0)
+            if ((changedProperties & ChangedProperties.IpAddress) != 0)
             {
                 try
                 {

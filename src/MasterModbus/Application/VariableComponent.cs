@@ -138,7 +138,7 @@ using Variables;
         }
 
         public void SetVariableRegister(ChangeValueCommand changeValueCommand,
-            IValidateValueProcessor changeValueProcessor)
+            IValidateValueProcessor validateValueProcessor)
         {
             VariableModel? model = this._variableModelRepository.GetByUniqueId(changeValueCommand.VariableUid);
             if (model == null)
@@ -148,7 +148,7 @@ using Variables;
 
             ChangeValueCommandWithVariableModel command =
                 ChangeValueCommandWithVariableModel.From(changeValueCommand, model);
-            ChangeValueCommandResult result = changeValueProcessor.Handle(command);
+            ChangeValueCommandResult result = validateValueProcessor.Handle(command);
 
             if (result.AreNoErrors())
             {
@@ -269,20 +269,20 @@ using Variables;
                 yield return new BindingTypeCriteriaData(BindingType.VariableAsCommand);
             }
 
-            var s = this._outputAdapter.SelectVariable(
+            var selectedVariable = this._outputAdapter.SelectVariable(
                 model.VariableAsCommand,
                 GetCriterias()
             );
             Guid oldVar = model.VariableAsCommand;
-            model.VariableAsCommand = s.VariableUniqueId;
+            model.VariableAsCommand = selectedVariable.VariableUniqueId;
 
-            this._outputAdapter.NotifyOnVariableAsCommandChanging(oldVar, s.VariableUniqueId, variableUniqueId,
+            this._outputAdapter.NotifyOnVariableAsCommandChanging(oldVar, selectedVariable.VariableUniqueId, variableUniqueId,
                 deviceUniqueId);
 
             var slaveDeviceModel = this._deviceRepository.LoadByUniqueId(deviceUniqueId);
             slaveDeviceModel.IsModified = true;
 
-            return Equals(Guid.Empty, s.VariableUniqueId) ? null : s.VariableName;
+            return Equals(Guid.Empty, selectedVariable.VariableUniqueId) ? null : selectedVariable.VariableName;
         }
 
         public void SetVariableComment(string comment, Guid variableUniqueId, Guid deviceUniqueId)
