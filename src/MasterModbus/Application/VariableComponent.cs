@@ -92,10 +92,9 @@ using Variables;
 
         public string GetVariableNameAsCommand(Guid variableAsCommandUId)
         {
-            var variableByUniqueId = this._outputAdapter.GetVariableByUniqueId(variableAsCommandUId);
-            BindingVariableData? vM = variableByUniqueId ??
-                                    throw new InvalidOperationException();
-            return vM.VariableName;
+            var variable = this._outputAdapter.GetVariableByUniqueId(variableAsCommandUId) ??
+                           throw new InvalidOperationException();
+            return variable.VariableName;
         }
 
         public void SetVariableName(ChangeValueCommand changeValueCommand,

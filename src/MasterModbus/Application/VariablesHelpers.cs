@@ -23,7 +23,7 @@ public sealed class AndValidateProcessor : IValidateValueProcessor
             }
             catch (Exception ex)
             {
-                return ((ChangeValueCommandResult?)null, ex.Message);
+                return (null, ex.Message);
             }
         }).ToList();
 
@@ -35,7 +35,7 @@ public sealed class AndValidateProcessor : IValidateValueProcessor
         }
         else
         {
-            return ChangeValueCommandResult.Combine(validationResult.Select(item => item.Item1).ToArray()!);
+            return ChangeValueCommandResult.Combine(validationResult.Select(item => item.Result).ToArray()!);
         }
     }
 }
