@@ -14,7 +14,7 @@ public sealed class SlaveDeviceModel
   public int AttemptCount { get; set; } = 3;
   // Timeout for waiting for a response to a request for the device.
   public int ResponseTimeout { get; set; } = 100;
-  public System.Net.IPAddress IpAddress { get; set; } = System.Net.IPAddress.Parse("0.0.0.0");
+  public System.Net.IPAddress IpAddress { get; set; } = System.Net.IPAddress.Any;
   public uint Port { get; set; } = 502;
   // Order of bytes, little-endian (true) or big-endian (false)
   public bool IsElderByteForward { get; set; } = true;

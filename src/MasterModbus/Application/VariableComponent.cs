@@ -335,7 +335,7 @@ using Variables;
         {
             if (!uint.TryParse(bit.ToString(), out uint bitNumber))
             {
-                throw new InvalidOperationException(string.Format(Resources.BitRange, 0, 15));
+                throw new InvalidOperationException(string.Format(Resources.BitRange, 0, VariableRegister.MaxBitNumber));
             }
 
             return bitNumber;

@@ -187,7 +187,7 @@ public sealed class ParseBitCommandProcessor : IValidateValueProcessor
 
         if (!uint.TryParse(command.Bit, out uint bitNumber))
         {
-            throw new InvalidOperationException(string.Format(Properties.Resources.BitRange, 0, 15));
+            throw new InvalidOperationException(string.Format(Properties.Resources.BitRange, 0, VariableRegister.MaxBitNumber));
         }
 
         if (res is not null)
