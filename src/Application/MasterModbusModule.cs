@@ -4,7 +4,7 @@ using MasterModbus.Domain;
 
 namespace MasterModbus.Application
 {
-	// The start of the module: the SCADA host creates it with what it hands a module and reaches every job through it.
+	// The start of the module: the SCADA host creates it with what it hands a module and reaches its devices, variables and templates through it.
 	public sealed class MasterModbusModule
 	{
 		public MasterModbusModule(IOutputAdapter outputAdapter, IDeviceTemplateHost deviceTemplateHost, IOpenFileDialogPresenter openFileDialogPresenter)

@@ -2,7 +2,7 @@ using MasterModbus.Domain;
 
 namespace MasterModbus.Tests;
 
-// The register rules that every variable job rests on.
+// The register rules that every variable edit rests on.
 public class VariableRegisterTests
 {
     [Theory]

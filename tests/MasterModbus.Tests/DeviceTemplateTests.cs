@@ -3,8 +3,8 @@ using MasterModbus.Domain;
 
 namespace MasterModbus.Tests;
 
-// Jobs 16 and 17: a device exported as a template file and imported back as a new device.
-public sealed class DeviceTemplateJobTests : IDisposable
+// A device exported as a template file and imported back as a new device.
+public sealed class DeviceTemplateTests : IDisposable
 {
     private readonly RecordingHost _host = new() { TemplatePath = Path.Combine(Path.GetTempPath(), $"{Guid.NewGuid()}.dvtpe") };
 

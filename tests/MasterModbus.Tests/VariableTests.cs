@@ -4,15 +4,15 @@ using MasterModbus.Domain;
 
 namespace MasterModbus.Tests;
 
-// Jobs 10 to 15: a device's variables, their edits and validation, as a host calls them.
-public class VariableJobTests
+// A device's variables, their edits and validation, as a host calls them.
+public class VariableTests
 {
     private readonly RecordingHost _host = new();
     private readonly MasterModbusModule _module;
     private readonly Guid _device;
     private readonly Guid _variable;
 
-    public VariableJobTests()
+    public VariableTests()
     {
         _module = _host.Start();
         _device = _module.SlaveDevices.AddNewSlaveDevice("COM1", InterfaceType.RS485, "COM1").UniqueId;

@@ -8,13 +8,13 @@ using MasterModbus.Domain.Exceptions;
 
 namespace MasterModbus.Tests;
 
-// Jobs 1 to 9: the module's start and its slave devices, as a host calls them.
-public class SlaveDeviceJobTests
+// The module's start and its slave devices, as a host calls them.
+public class SlaveDeviceTests
 {
     private readonly RecordingHost _host = new();
     private readonly MasterModbusModule _module;
 
-    public SlaveDeviceJobTests()
+    public SlaveDeviceTests()
     {
         _module = _host.Start();
     }
