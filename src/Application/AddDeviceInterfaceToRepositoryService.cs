@@ -7,16 +7,16 @@ namespace MasterModbus.Application
 {
 	internal sealed class AddDeviceInterfaceToRepositoryService
 	{
-		private readonly IOutputAdapter _logicContextAdapter;
+		private readonly IOutputAdapter _outputAdapter;
 
-		internal AddDeviceInterfaceToRepositoryService(IOutputAdapter logicContextAdapter)
+		internal AddDeviceInterfaceToRepositoryService(IOutputAdapter outputAdapter)
 		{
-			_logicContextAdapter = logicContextAdapter;
+			_outputAdapter = outputAdapter;
 		}
 
 		public void AddTo(InterfaceRepository interfaceRepository)
 		{
-			var interfaceDescriptions = _logicContextAdapter
+			var interfaceDescriptions = _outputAdapter
 				.GetInterfaceDescriptions()
 				.Select(item => new InterfaceModel(item.Name, item.MaxDeviceCount, item.InterfaceType, item.DisplayName));
 			foreach (var interfaceModel in interfaceDescriptions)
